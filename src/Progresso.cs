@@ -135,10 +135,10 @@ namespace InstaladorBrabetraNovo
                                     util.fxLista("Erro ao copiar BrabeTraAPI.dll, pasta Config não encontrada");
                                 }
                             }
-                            else
-                            {
-                                util.fxLista("Erro ao atualizar BrabeTraAPI.dll, Access aberto");
-                            }
+                        }
+                        else
+                        {
+                            util.fxLista("Erro ao atualizar BrabeTraAPI.dll, Access aberto");
                         }
                         util.fxLista($"Copiando c:\\temp\\brabetra.accde para {item}\\brabetra.accde");
                         util.fxCopiaArquivos(@"c:\temp\brabetra.accde", $"{item}\\brabetra.accde");
@@ -610,7 +610,7 @@ namespace InstaladorBrabetraNovo
                     if (File.Exists(@"c:\temp\" + item.arquivo))
                     {
                         util.fxCopiaArquivos(@"c:\temp\" + item.arquivo,
-                                                $@"{_destino.Items[0]}\Config\DLL\{item.arquivo}");
+                                                $@"{_destino.Items[0]}\BrabeTraERP\Config\DLL\{item.arquivo}");
                     }
                 }
             }

@@ -188,8 +188,9 @@ namespace InstaladorBrabetraNovo
             {
                 using (RegistryKey locais = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\" + versao + @"\Access\Security\Trusted Locations"))
                 {
+                    string[] nomes = locais.GetSubKeyNames();
                     bool existe = false;
-                    foreach (string nome in locais.GetSubKeyNames())
+                    foreach (string nome in nomes)
                     {
                         using (RegistryKey local = locais.OpenSubKey(nome))
                         {
@@ -201,7 +202,7 @@ namespace InstaladorBrabetraNovo
                         continue;
                     }
                     int n = 0;
-                    while (Array.Exists(locais.GetSubKeyNames(), nome => nome.Equals("Location" + n, StringComparison.OrdinalIgnoreCase)))
+                    while (Array.Exists(nomes, nome => nome.Equals("Location" + n, StringComparison.OrdinalIgnoreCase)))
                     {
                         n++;
                     }

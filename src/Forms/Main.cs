@@ -34,19 +34,20 @@ namespace InstaladorBrabetraNovo.Forms
             public string empresa { get; set; }
             public string path { get; set; }
         }
-        private void btnAdicionarDestino_Click(object sender, EventArgs e)
+        private void fxAdicionaPasta(ListBox lista)
         {
             if (txtPasta.Text.Trim() != "")
             {
-                lstDestino.Items.Add(txtPasta.Text.Trim());
+                lista.Items.Add(txtPasta.Text.Trim());
             }
+        }
+        private void btnAdicionarDestino_Click(object sender, EventArgs e)
+        {
+            fxAdicionaPasta(lstDestino);
         }
         private void btnAdicionarAnterior_Click(object sender, EventArgs e)
         {
-            if (txtPasta.Text.Trim() != "")
-            {
-                lstAnterior.Items.Add(txtPasta.Text.Trim());
-            }
+            fxAdicionaPasta(lstAnterior);
         }
         private void btnRemover_Click(object sender, EventArgs e)
         {
@@ -58,17 +59,17 @@ namespace InstaladorBrabetraNovo.Forms
                 }
             }
         }
-        private void fxProgresso(string arquivo, string nome, byte funcao)
+        private void fxProgresso(string arquivo, byte funcao)
         {
-            new Progresso(arquivo, nome, lstDestino, funcao).ShowDialog();
+            new Progresso(arquivo, arquivo, lstDestino, funcao).ShowDialog();
         }
         private void btnAtualizar_Click(object sender, EventArgs e)
         {
-            fxProgresso("brabetra.zip", "brabetra.zip", 1);
+            fxProgresso("brabetra.zip", 1);
         }
         private void btnInstalar_Click(object sender, EventArgs e)
         {
-            fxProgresso("instalador.zip", "instalador.zip", 2);
+            fxProgresso("instalador.zip", 2);
         }
         private void btnMigrar_Click(object sender, EventArgs e)
         {
@@ -78,15 +79,15 @@ namespace InstaladorBrabetraNovo.Forms
             {
                 _listaMigra.Add(new migraModel { path = pasta, empresa = Path.GetFileName(pasta.TrimEnd('\\', '/')) });
             }
-            fxProgresso("brabetra.zip", "brabetra.zip", 3);
+            fxProgresso("brabetra.zip", 3);
         }
         private void btnAPI_Click(object sender, EventArgs e)
         {
-            fxProgresso("InstaladorAPINovo.zip", "InstaladorAPINovo.zip", 4);
+            fxProgresso("InstaladorAPINovo.zip", 4);
         }
         private void btnAccess_Click(object sender, EventArgs e)
         {
-            fxProgresso(cmbVersao.Text, cmbVersao.Text, 5);
+            fxProgresso(cmbVersao.Text, 5);
         }
 
         private Label lblPasta;

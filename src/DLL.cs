@@ -30,9 +30,10 @@ namespace InstaladorBrabetraNovo
         /// </summary>
         public static bool fxBrabeTraAPIDLL(String path)
         {
-            // Removes a trailing file name before testing, so the folder and the full DLL path are
-            // both accepted here; the later steps still append the name to path.
-            if (File.Exists(path.Replace("\\BrabeTraAPI.dll", "") + "\\BrabeTraAPI.dll"))
+            // Removes a trailing file name, so the folder and the full DLL path are both accepted;
+            // the steps below append the name to the folder.
+            path = path.Replace("\\BrabeTraAPI.dll", "");
+            if (File.Exists(path + "\\BrabeTraAPI.dll"))
             {
                 bool s1 = false;
                 bool s2 = false;

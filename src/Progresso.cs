@@ -47,7 +47,7 @@ namespace InstaladorBrabetraNovo
         public static Label _lblBaixando;
         public static ListBox _listBox;
         public static List<string> _registrouDLL;
-        private async void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        private async Task backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
             // Download e extração de arquivos de atualização
             if (_funcao == 1)
@@ -74,15 +74,15 @@ namespace InstaladorBrabetraNovo
                     foreach (ftpModel item in arquivos)
                     {
                         util.fxLista("Baixando " + item.caminho);
-                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\" + item.arquivo, item.arquivo))
+                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\BrabeTra\\" + item.arquivo, item.arquivo))
                         {
                             return;
                         }
                     }
                 }
                 fxLabel("Descompactando arquivos, aguarde...");
-                util.fxLista($"Descompactando c:\\temp\\brabetra.zip");
-                if (ZIP.fxExtrair(@"c:\temp\brabetra.zip", @"c:\temp"))
+                util.fxLista($"Descompactando c:\\temp\\BrabeTra\\brabetra.zip");
+                if (ZIP.fxExtrair(@"c:\temp\BrabeTra\brabetra.zip", @"c:\temp\BrabeTra"))
                 {
                     bool fechou = util.fxFechaServico("MSACCESS", "Microsoft Access", true);
                     if (fechou)
@@ -108,18 +108,18 @@ namespace InstaladorBrabetraNovo
                                 {
                                     util.fxLista("Atualizando BrabeTraAPI.dll");
                                     // atualiza a dll e registra caso estiver fechada
-                                    if (File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll"))
+                                    if (File.Exists(@"c:\temp\BrabeTra\BrabeTraAPI.dll") && File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll"))
                                     {
                                         File.Delete(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll");
                                     }
-                                    if (File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb"))
+                                    if (File.Exists(@"c:\temp\BrabeTra\BrabeTraAPI.dll") && File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb"))
                                     {
                                         File.Delete(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb");
                                     }
-                                    util.fxLista($"Copiando c:\\temp\\BrabeTraAPI.dll para {ateBrabeTraERP}\\Config\\DLL\\BrabeTraAPI.dll");
-                                    util.fxCopiaArquivos(@"c:\temp\BrabeTraAPI.dll", ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll");
+                                    util.fxLista($"Copiando c:\\temp\\BrabeTra\\BrabeTraAPI.dll para {ateBrabeTraERP}\\Config\\DLL\\BrabeTraAPI.dll");
+                                    util.fxCopiaArquivos(@"c:\temp\BrabeTra\BrabeTraAPI.dll", ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll");
 
-                                    if (File.Exists(@"c:\temp\BrabeTraAPI.dll"))
+                                    if (File.Exists(@"c:\temp\BrabeTra\BrabeTraAPI.dll"))
                                     {
                                         util.fxLista("Registrando BrabeTraAPI.dll");
                                         if (!DLL.fxBrabeTraAPIDLL(ateBrabeTraERP + @"\Config\DLL"))
@@ -140,15 +140,15 @@ namespace InstaladorBrabetraNovo
                         {
                             util.fxLista("Erro ao atualizar BrabeTraAPI.dll, Access aberto");
                         }
-                        util.fxLista($"Copiando c:\\temp\\brabetra.accde para {item}\\brabetra.accde");
-                        util.fxCopiaArquivos(@"c:\temp\brabetra.accde", $"{item}\\brabetra.accde");
+                        util.fxLista($"Copiando c:\\temp\\BrabeTra\\brabetra.accde para {item}\\brabetra.accde");
+                        util.fxCopiaArquivos(@"c:\temp\BrabeTra\brabetra.accde", $"{item}\\brabetra.accde");
 
                         fxLabel($"Inicializando\n{ item }, aguarde...");
                         util.fxLista($"Inicializando {item}\\brabetra.accde");
                     }
                     fxLabel("Limpando arquivos temporários, aguarde...");
-                    util.fxLista("Deletando diretório c:\\temp");
-                    Directory.Delete(@"c:\temp", true);
+                    util.fxLista("Deletando diretório c:\\temp\\BrabeTra");
+                    Directory.Delete(@"c:\temp\BrabeTra", true);
 
                     fxLabel("Concluído.");
                     util.fxLista("Concluído");
@@ -202,7 +202,7 @@ namespace InstaladorBrabetraNovo
                     foreach (ftpModel item in arquivos)
                     {
                         util.fxLista("Baixando " + item.caminho);
-                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\" + item.arquivo, item.arquivo))
+                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\BrabeTra\\" + item.arquivo, item.arquivo))
                         {
                             return;
                         }
@@ -211,15 +211,15 @@ namespace InstaladorBrabetraNovo
                 util.fxLista("Descompactando arquivos");
                 List<string> zips = new List<string>
                     {
-                        @"c:\temp\instalador.zip",
-                        @"c:\temp\brabetra.zip",
-                        @"c:\temp\db.zip"
+                        @"c:\temp\BrabeTra\instalador.zip",
+                        @"c:\temp\BrabeTra\brabetra.zip",
+                        @"c:\temp\BrabeTra\db.zip"
                     };
                 bool zipErro = false;
                 foreach (var item in zips)
                 {
                     util.fxLista("Extraindo " + item);
-                    if (!ZIP.fxExtrair(item, @"c:\temp"))
+                    if (!ZIP.fxExtrair(item, @"c:\temp\BrabeTra"))
                     {
                         zipErro = true;
                         break;
@@ -239,8 +239,11 @@ namespace InstaladorBrabetraNovo
                         util.fxLista($"Criando diretório {_destino.Items[0]}\\BrabeTraERP");
                         Directory.CreateDirectory(_destino.Items[0] + @"\BrabeTraERP");
                     }
-                    util.fxLista($"Instalando arquivos em {_destino.Items[0]}\\BrabeTraERP\\Config");
-                    Directory.Move(@"c:\temp\Config", _destino.Items[0] + @"\BrabeTraERP\Config");
+                    if (!Directory.Exists(_destino.Items[0] + @"\BrabeTraERP\Config"))
+                    {
+                        util.fxLista($"Instalando arquivos em {_destino.Items[0]}\\BrabeTraERP\\Config");
+                        Directory.Move(@"c:\temp\BrabeTra\Config", _destino.Items[0] + @"\BrabeTraERP\Config");
+                    }
 
                     fxLabel("Copiando DLLs, aguarde...");
                     if (!Directory.Exists(_destino.Items[0] + @"\BrabeTraERP\Config\DLL"))
@@ -249,29 +252,29 @@ namespace InstaladorBrabetraNovo
                     }
                     if (!File.Exists(_destino.Items[0] + @"\BrabeTraERP\Config\DLL\BrabeTraAPI.dll"))
                     {
-                        util.fxLista($"Movendo de c:\\temp\\BrabeTraAPI.dll para {_destino.Items[0]}\\BrabeTraERP\\Config\\DLL\\BrabeTraAPI.dll");
-                        util.fxCopiaArquivos(@"c:\temp\BrabeTraAPI.dll", _destino.Items[0] + @"\BrabeTraERP\Config\DLL\BrabeTraAPI.dll");
+                        util.fxLista($"Movendo de c:\\temp\\BrabeTra\\BrabeTraAPI.dll para {_destino.Items[0]}\\BrabeTraERP\\Config\\DLL\\BrabeTraAPI.dll");
+                        util.fxCopiaArquivos(@"c:\temp\BrabeTra\BrabeTraAPI.dll", _destino.Items[0] + @"\BrabeTraERP\Config\DLL\BrabeTraAPI.dll");
                     }
                     if (!Directory.Exists(_destino.Items[0] + @"\BrabeTraERP\Empresa_1"))
                     {
                         util.fxLista($"Instalando arquivos em {_destino.Items[0]}\\BrabeTraERP\\Empresa_1");
-                        Directory.Move(@"c:\temp\Empresa_1", _destino.Items[0] + @"\BrabeTraERP\Empresa_1");
+                        Directory.Move(@"c:\temp\BrabeTra\Empresa_1", _destino.Items[0] + @"\BrabeTraERP\Empresa_1");
                     }
                     fxLabel("Criando diretório da empresa, aguarde...");
                     util.fxLista($"Renomeando de {_destino.Items[0]}\\BrabeTraERP\\Empresa_1 para {_destino.Items[0]}\\BrabeTraERP\\{_empresa.Text}");
                     Directory.Move(_destino.Items[0] + @"\BrabeTraERP\Empresa_1", _destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text);
                     util.fxLista($"Atualizando {_destino.Items[0]}\\BrabeTraERP\\{_empresa.Text}\\brabetra.accde");
-                    File.Move(@"c:\temp\brabetra.accde", _destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\brabetra.accde");
-                    if (File.Exists(@"c:\temp\db.accdb"))
+                    File.Move(@"c:\temp\BrabeTra\brabetra.accde", _destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\brabetra.accde");
+                    if (File.Exists(@"c:\temp\BrabeTra\db.accdb"))
                     {
-                        File.Move(@"c:\temp\db.accdb", @"c:\temp\DB.accdb");
+                        File.Move(@"c:\temp\BrabeTra\db.accdb", @"c:\temp\BrabeTra\DB.accdb");
                     }
                     util.fxLista($"Atualizando {_destino.Items[0]}\\BrabeTraERP\\{_empresa.Text}\\ANO\\DB.accdb");
                     if (File.Exists(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\ANO\DB.accdb"))
                     {
                         File.Delete(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\ANO\DB.accdb");
                     }
-                    File.Move(@"c:\temp\DB.accdb", _destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\ANO\DB.accdb");
+                    File.Move(@"c:\temp\BrabeTra\DB.accdb", _destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\ANO\DB.accdb");
                     Directory.CreateDirectory(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\TMP");
 
 
@@ -291,6 +294,7 @@ namespace InstaladorBrabetraNovo
                 else
                 {
                     MessageBox.Show("Erro ao baixar " + _arquivo + ".", "Atenção");
+                    return;
                 }
                 fxLabel("Registrando DLLs...");
                 util.fxLista("Registrando DLLs");
@@ -352,8 +356,8 @@ namespace InstaladorBrabetraNovo
                 util.fxFluxoPermissoesOffice(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + "");
 
                 fxLabel("Limpando arquivos temporários, aguarde...");
-                util.fxLista("Removendo diretório c:\\temp");
-                Directory.Delete(@"c:\temp", true);
+                util.fxLista("Removendo diretório c:\\temp\\BrabeTra");
+                Directory.Delete(@"c:\temp\BrabeTra", true);
 
                 if (!IsNetFramework472OrHigherInstalled())
                 {
@@ -399,8 +403,8 @@ namespace InstaladorBrabetraNovo
                     await fxCriaPastas(item);
                 }
                 fxLabel("Limpando arquivos temporários, aguarde...");
-                util.fxLista("Deletando diretório c:\\temp");
-                Directory.Delete(@"c:\temp", true);
+                util.fxLista("Deletando diretório c:\\temp\\BrabeTra");
+                Directory.Delete(@"c:\temp\BrabeTra", true);
                 util.fxLista("Migração concluída");
                 fxLabel("Concluído.");
                 if (progressBar1.InvokeRequired)
@@ -417,11 +421,11 @@ namespace InstaladorBrabetraNovo
             }
             else if (_funcao == 4)
             {
-                if (Directory.Exists(@"c:\temp"))
+                if (Directory.Exists(@"c:\temp\BrabeTra"))
                 {
-                    Directory.Delete(@"c:\temp", true);
+                    Directory.Delete(@"c:\temp\BrabeTra", true);
                 }
-                Directory.CreateDirectory(@"c:\temp");
+                Directory.CreateDirectory(@"c:\temp\BrabeTra");
                 List<ftpModel> arquivos = new List<ftpModel>
                     {
                       new ftpModel
@@ -436,21 +440,21 @@ namespace InstaladorBrabetraNovo
                     foreach (ftpModel item in arquivos)
                     {
                         util.fxLista("Baixando " + item.caminho);
-                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\" + item.arquivo, item.arquivo))
+                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\BrabeTra\\" + item.arquivo, item.arquivo))
                         {
                             return;
                         }
                     }
                 }
                 // Descompactar o arquivo baixado nesse diretorio
-                if (!ZIP.fxExtrair(@"c:\temp\InstaladorAPINovo.zip", Directory.GetCurrentDirectory() + @"\" + "API"))
+                if (!ZIP.fxExtrair(@"c:\temp\BrabeTra\InstaladorAPINovo.zip", Directory.GetCurrentDirectory() + @"\" + "API"))
                 {
                     MessageBox.Show("Erro ao baixar o arquivo, consulte o log.");
                     return;
                 }
-                if (Directory.Exists(@"c:\temp"))
+                if (Directory.Exists(@"c:\temp\BrabeTra"))
                 {
-                    Directory.Delete(@"c:\temp", true);
+                    Directory.Delete(@"c:\temp\BrabeTra", true);
                 }
                 Process.Start(Directory.GetCurrentDirectory() + @"\" + "API" + @"\" + "InstaladorApiNovo.exe");
 
@@ -470,9 +474,9 @@ namespace InstaladorBrabetraNovo
                     return;
 
                 // Se o diretorio temp ainda existe, deleta
-                if (Directory.Exists(@"c:\temp"))
+                if (Directory.Exists(@"c:\temp\BrabeTra"))
                 {
-                    Directory.Delete(@"c:\temp", true);
+                    Directory.Delete(@"c:\temp\BrabeTra", true);
                 }
                 // Instalação do AccessdatabaseEngine
                 util.fxLista("Conectando ao FTP " + _ftpBasePath);
@@ -491,14 +495,14 @@ namespace InstaladorBrabetraNovo
                     foreach (ftpModel item in arquivos)
                     {
                         util.fxLista("Baixando " + item.caminho);
-                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\" + item.arquivo, item.arquivo))
+                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\BrabeTra\\" + item.arquivo, item.arquivo))
                         {
                             return;
                         }
                     }
                 }
                 util.fxLista("Descompactando...");
-                if (!ZIP.fxExtrair(@"c:\temp\" + _nome, @"c:\temp")) return;
+                if (!ZIP.fxExtrair(@"c:\temp\BrabeTra\" + _nome, @"c:\temp\BrabeTra")) return;
                 List<string> bits = new List<string>();
                 switch (arquitetura)
                 {
@@ -517,12 +521,12 @@ namespace InstaladorBrabetraNovo
                 }
                 foreach (string item in bits)
                 {
-                    if (File.Exists(@"c:\temp\" + item + "bit.exe"))
+                    if (File.Exists(@"c:\temp\BrabeTra\" + item + "bit.exe"))
                     {
                         util.fxLista("Instalando versão " + item + "Bit");
                         ProcessStartInfo startInfo = new ProcessStartInfo
                         {
-                            FileName = @"c:\temp\" + item + "bit.exe",
+                            FileName = @"c:\temp\BrabeTra\" + item + "bit.exe",
                             Arguments = "/quiet",
                             UseShellExecute = false
                         };
@@ -545,9 +549,9 @@ namespace InstaladorBrabetraNovo
                     }
                 }
                 util.fxLista("Removendo arquivos temporários");
-                if (Directory.Exists(@"c:\temp"))
+                if (Directory.Exists(@"c:\temp\BrabeTra"))
                 {
-                    Directory.Delete(@"c:\temp", true);
+                    Directory.Delete(@"c:\temp\BrabeTra", true);
                 }
                 util.fxLista("Concluído");
                 MessageBox.Show("Concluído.");
@@ -565,7 +569,7 @@ namespace InstaladorBrabetraNovo
                         object releaseKey = ndpKey.GetValue("Release");
                         if (releaseKey != null && releaseKey is int release)
                         {
-                            return release >= 528040;
+                            return release >= 461808;
                         }
                     }
                 }
@@ -607,9 +611,9 @@ namespace InstaladorBrabetraNovo
                 fxFTP(itens, true);
                 foreach (ftpModel item in itens)
                 {
-                    if (File.Exists(@"c:\temp\" + item.arquivo))
+                    if (File.Exists(@"c:\temp\BrabeTra\" + item.arquivo))
                     {
-                        util.fxCopiaArquivos(@"c:\temp\" + item.arquivo,
+                        util.fxCopiaArquivos(@"c:\temp\BrabeTra\" + item.arquivo,
                                                 $@"{_destino.Items[0]}\BrabeTraERP\Config\DLL\{item.arquivo}");
                     }
                 }
@@ -709,7 +713,7 @@ namespace InstaladorBrabetraNovo
                 Process.Start("C:\\Unimake\\UniNFe\\uninfe.exe");
             }
             bool versaoNova = false;
-            if (File.Exists(@"c:\temp\brabetra.zip"))
+            if (File.Exists(@"c:\temp\BrabeTra\brabetra.zip"))
             {
                 versaoNova = true;
             }
@@ -731,18 +735,22 @@ namespace InstaladorBrabetraNovo
                     foreach (ftpModel item in arquivos)
                     {
                         util.fxLista("Baixando " + item.caminho);
+                        if (!await DownloadEXE("https://downloads.example/" + item.caminho, "c:\\temp\\BrabeTra\\" + item.arquivo, item.arquivo))
+                        {
+                            return;
+                        }
                     }
                 }
                 fxLabel("Descompactando arquivos, aguarde...");
-                util.fxLista($"Descompactando c:\\temp\\brabetra.zip");
-                if (!ZIP.fxExtrair(@"c:\temp\brabetra.zip", @"c:\temp")) return;
+                util.fxLista($"Descompactando c:\\temp\\BrabeTra\\brabetra.zip");
+                if (!ZIP.fxExtrair(@"c:\temp\BrabeTra\brabetra.zip", @"c:\temp\BrabeTra")) return;
                 versaoNova = true;
             }
             if (versaoNova)
             {
                 fxLabel("Atualizando, aguarde...");
-                util.fxLista($@"Copiando c:\temp\brabetra.accde para {destino}\{empresa}\brabetra.accde");
-                util.fxCopiaArquivos(@"c:\temp\brabetra.accde", destino + @"\" + empresa + @"\brabetra.accde");
+                util.fxLista($@"Copiando c:\temp\BrabeTra\brabetra.accde para {destino}\{empresa}\brabetra.accde");
+                util.fxCopiaArquivos(@"c:\temp\BrabeTra\brabetra.accde", destino + @"\" + empresa + @"\brabetra.accde");
 
                 util.fxLista("Aplicando permissões de pastas");
                 if (!Directory.Exists(destino + @"\Config\Backup"))
@@ -843,16 +851,18 @@ namespace InstaladorBrabetraNovo
             try
             {
                 sftp = new SftpClient(_ftpBasePath, _ftpUser, _ftpPass);
+                sftp.HostKeyReceived += (sender, e) => e.CanTrust = e.FingerPrintSHA256 == _ftpHostKey;
                 sftp.Connect();
+                bool baixouTodos = true;
                 foreach (ftpModel item in arquivos)
                 {
                     _nome = item.arquivo;
-                    if (!Directory.Exists(@"c:\temp"))
+                    if (!Directory.Exists(@"c:\temp\BrabeTra"))
                     {
-                        Directory.CreateDirectory(@"c:\temp");
+                        Directory.CreateDirectory(@"c:\temp\BrabeTra");
                     }
                     string remoteFilePath = item.caminho;
-                    string localFilePath = @"c:\temp\" + item.arquivo;
+                    string localFilePath = @"c:\temp\BrabeTra\" + item.arquivo;
                     // Tentar baixar o arquivo por SFTP...
                     try
                     {
@@ -884,14 +894,16 @@ namespace InstaladorBrabetraNovo
                         if (!File.Exists(localFilePath))
                         {
                             util.fxLista("Erro ao baixar " + item.arquivo + " via SFTP");
+                            baixouTodos = false;
                         }
                     }
                     catch (Exception ex)
                     {
                         util.fxLista("Erro ao baixar " + item.arquivo + ": " + ex.Message);
+                        baixouTodos = false;
                     }
                 }
-                return true;
+                return baixouTodos;
             }
             catch (Exception ex)
             {
@@ -924,7 +936,7 @@ namespace InstaladorBrabetraNovo
                 }
 
                 string extensao = Path.GetExtension(caminhoDestino);
-                caminhoDestino = caminhoDestino.Replace(extensao, "_download" + extensao);
+                caminhoDestino = Path.ChangeExtension(caminhoDestino, null) + "_download" + extensao;
                 using (WebClient client = new WebClient())
                 {
                     client.DownloadProgressChanged += (sender, e) =>
@@ -1007,7 +1019,8 @@ namespace InstaladorBrabetraNovo
             // 
             // backgroundWorker1
             // 
-            this.backgroundWorker1.DoWork += new DoWorkEventHandler(this.backgroundWorker1_DoWork);
+            this.backgroundWorker1.DoWork += (sender, e) => this.backgroundWorker1_DoWork(sender, e).GetAwaiter().GetResult();
+            this.backgroundWorker1.RunWorkerCompleted += (sender, e) => { if (e.Error != null) util.fxLista("Ocorreu um erro: " + e.Error.Message); };
             this.backgroundWorker1.ProgressChanged += new ProgressChangedEventHandler(this.backgroundWorker1_ProgressChanged);
             // 
             // button1

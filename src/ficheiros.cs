@@ -45,7 +45,7 @@ namespace InstaladorBrabetraNovo
                 new itens(){ origem = @"\SYS\API", destino = empresa + @"\SYS\API", flag= 0 },
                 new itens(){ origem = @"brabetra.accde", destino = empresa + @"\brabetra.accde", flag= 1 },
                 new itens(){ origem = @"DOC", destino = empresa + @"\DOC", flag= 0 },
-                new itens(){ origem = @"LOG", destino = empresa + @"\DOC", flag= 0 },
+                new itens(){ origem = @"LOG", destino = empresa + @"\LOG", flag= 0 },
                 new itens(){ origem = @"LOG\logo.jpg", destino = empresa + @"\LOG\logo.jpg", flag= 1 },
                 new itens(){ origem = @"LOG\logo.jpg", destino = empresa + @"\DOC\logo.jpg", flag= 1 },
                 new itens(){ origem = @"MOV", destino = empresa + @"\MOV", flag= 0 },

@@ -14,7 +14,7 @@ namespace InstaladorBrabetraNovo.Tests
     public class DownloadTests : Pasta
     {
         [Fact]
-        public void FxFTP_BaixaDoServidorParaTempELogaArquivoQueFalta()
+        public void FxFTP_BaixaDoServidorParaTempEFalhaPeloArquivoQueFalta()
         {
             string arquivo = "teste-" + Guid.NewGuid().ToString("N") + ".bin";
             byte[] dados = new byte[20000];
@@ -32,17 +32,17 @@ namespace InstaladorBrabetraNovo.Tests
                         new Progresso.ftpModel { caminho = "SYS/falta.zip", arquivo = "falta.zip" }
                     };
 
-                    Assert.True(progresso.fxFTP(arquivos, true));
+                    Assert.False(progresso.fxFTP(arquivos, true));
 
-                    Assert.Equal(dados, File.ReadAllBytes(@"c:\temp\" + arquivo));
+                    Assert.Equal(dados, File.ReadAllBytes(@"c:\temp\BrabeTra\" + arquivo));
                     Assert.Contains(Progresso._listBox.Items.Cast<string>(), l => l.StartsWith("Erro ao baixar falta.zip"));
                 }
                 finally
                 {
                     sftp.DeleteFile("SYS/" + arquivo);
-                    File.Delete(@"c:\temp\" + arquivo);
-                    File.Delete(@"c:\temp\falta.zip");
-                    Directory.Delete(@"c:\temp", true);
+                    File.Delete(@"c:\temp\BrabeTra\" + arquivo);
+                    File.Delete(@"c:\temp\BrabeTra\falta.zip");
+                    Directory.Delete(@"c:\temp\BrabeTra", true);
                 }
             }
         }

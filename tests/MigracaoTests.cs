@@ -1,11 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using InstaladorBrabetraNovo.Forms;
 using Xunit;
 
 namespace InstaladorBrabetraNovo.Tests
 {
     public class MigracaoTests : Pasta
     {
+        [Fact]
+        public void Migrar_CopiaAEmpresaParaONovoLayoutEMostraOErroQueParaOJob()
+        {
+            // O pacote já baixado para outra empresa, mas a empresa antiga não tem brabetra.accde:
+            // as pastas são copiadas e o job para em File.SetAttributes.
+            new Main();
+            string antiga = Path.Combine(raiz, "Antiga");
+            Directory.CreateDirectory(antiga + @"\LOG");
+            File.WriteAllText(Path.Combine(antiga + @"\LOG", "x.txt"), "log");
+            Main._listaMigra = new List<Main.migraModel> { new Main.migraModel { empresa = "E1", path = antiga } };
+            ListBox destino = new ListBox();
+            destino.Items.Add(Path.Combine(raiz, "Novo"));
+            File.WriteAllText(@"c:\temp\BrabeTra\brabetra.zip", "");
+            try
+            {
+                new Progresso("brabetra.zip", "brabetra.zip", destino, 3);
+                Func<string> ultima = () => Progresso._listBox.Items.Count == 0 ? "" : (string)Progresso._listBox.Items[Progresso._listBox.Items.Count - 1];
+                Stopwatch tempo = Stopwatch.StartNew();
+                while (!ultima().StartsWith("Ocorreu um erro: ") && tempo.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+
+                Assert.StartsWith("Ocorreu um erro: ", ultima());
+                Assert.True(File.Exists(Path.Combine(raiz, @"Novo\BrabeTraERP\E1\LOG", "x.txt")));
+            }
+            finally
+            {
+                File.Delete(@"c:\temp\BrabeTra\brabetra.zip");
+            }
+        }
+
         [Fact]
         public void FxFicheiros_PoeEntradasDaEmpresaSobAEmpresaEConfigNao()
         {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
-// The code keeps its state in statics (Progresso._listBox, c:\temp, the registry): one test at a time.
+// The code keeps its state in statics (Progresso._listBox, c:\temp\BrabeTra, the registry): one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace InstaladorBrabetraNovo.Tests

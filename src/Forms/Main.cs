@@ -22,6 +22,7 @@ namespace InstaladorBrabetraNovo.Forms
         public static string _ftpBasePath = ConfigurationManager.AppSettings["ftpBasePath"];
         public static string _ftpUser = ConfigurationManager.AppSettings["ftpUser"];
         public static string _ftpPass = ConfigurationManager.AppSettings["ftpPass"];
+        public static string _ftpHostKey = ConfigurationManager.AppSettings["ftpHostKey"];
         public static bool _teste = Convert.ToBoolean(ConfigurationManager.AppSettings["teste"]);
         public static TextBox _empresa;
         public static CheckBox _checkboxAtalhos;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 using System.Security;
-using System.Runtime.ConstrainedExecution;
 using System.Windows.Forms;
 namespace InstaladorBrabetraNovo
 {

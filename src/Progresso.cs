@@ -5,14 +5,12 @@ using System.IO;
 using Renci.SshNet;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using Renci.SshNet.Sftp;
 using System.Diagnostics;
 using InstaladorBrabetraNovo.Classes;
 using Microsoft.Win32;
 using static InstaladorBrabetraNovo.Forms.Main;
 using InstaladorBrabetraNovo.Forms;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Net;
 
 namespace InstaladorBrabetraNovo

@@ -79,7 +79,7 @@ namespace InstaladorBrabetraNovo
                     }
                 }
                 fxLabel("Descompactando arquivos, aguarde...");
-                util.fxLista($"Descompactando c:\\temp\\BrabeTra\\brabetra.zip");
+                util.fxLista("Descompactando c:\\temp\\BrabeTra\\brabetra.zip");
                 if (ZIP.fxExtrair(@"c:\temp\BrabeTra\brabetra.zip", @"c:\temp\BrabeTra"))
                 {
                     bool fechou = util.fxFechaServico("MSACCESS", "Microsoft Access", true);
@@ -284,9 +284,9 @@ namespace InstaladorBrabetraNovo
                     {
                         fxLabel("Criando atalhos, aguarde...");
                         util.fxLista("Criando atalhos na área de trabalho");
-                        util.CriarAtalho(@_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\brabetra.accde",
+                        util.CriarAtalho(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + @"\brabetra.accde",
                                         @"C:\Users\Public\Desktop\" + _empresa.Text.Replace("_", " ") + " - BrabeTra.lnk",
-                                        @_destino.Items[0] + @"\BrabeTraERP\Config\SYS\icon.ico");
+                                        _destino.Items[0] + @"\BrabeTraERP\Config\SYS\icon.ico");
                     }
                 }
                 else
@@ -304,13 +304,13 @@ namespace InstaladorBrabetraNovo
                 {
                     util.fxLista("Baixando UniNFe");
                     await DownloadEXE("https://unimakedownload.nyc3.digitaloceanspaces.com/iuninfe5.exe",
-                                @_destino.Items[0] + @"\BrabeTraERP\Config\SYS\Programas\uninfe.exe", "UniNFe");
+                                _destino.Items[0] + @"\BrabeTraERP\Config\SYS\Programas\uninfe.exe", "UniNFe");
                 }
                 if (!util.IsProgramInstalled(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\UniDANFE_is1"))
                 {
                     util.fxLista("Baixando UniDANFE");
                     await DownloadEXE("https://unimakedownload.nyc3.digitaloceanspaces.com/iunidanfe3.exe",
-                                @_destino.Items[0] + @"\BrabeTraERP\Config\SYS\Programas\unidanfe.exe", "UniDANFE");
+                                _destino.Items[0] + @"\BrabeTraERP\Config\SYS\Programas\unidanfe.exe", "UniDANFE");
                 }
                 if (!util.IsProgramInstalled(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\AccessImagine ActiveX 1.74"))
                 {
@@ -351,7 +351,7 @@ namespace InstaladorBrabetraNovo
 
                 util.fxLista("Configurando locais confiáveis Office");
                 util.fxFluxoPermissoesOffice(_destino.Items[0] + "");
-                util.fxFluxoPermissoesOffice(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text + "");
+                util.fxFluxoPermissoesOffice(_destino.Items[0] + @"\BrabeTraERP\" + _empresa.Text);
 
                 fxLabel("Limpando arquivos temporários, aguarde...");
                 util.fxLista("Removendo diretório c:\\temp\\BrabeTra");
@@ -445,7 +445,7 @@ namespace InstaladorBrabetraNovo
                     }
                 }
                 // Descompactar o arquivo baixado nesse diretorio
-                if (!ZIP.fxExtrair(@"c:\temp\BrabeTra\InstaladorAPINovo.zip", Directory.GetCurrentDirectory() + @"\" + "API"))
+                if (!ZIP.fxExtrair(@"c:\temp\BrabeTra\InstaladorAPINovo.zip", Directory.GetCurrentDirectory() + @"\API"))
                 {
                     MessageBox.Show("Erro ao baixar o arquivo, consulte o log.");
                     return;
@@ -454,7 +454,7 @@ namespace InstaladorBrabetraNovo
                 {
                     Directory.Delete(@"c:\temp\BrabeTra", true);
                 }
-                Process.Start(Directory.GetCurrentDirectory() + @"\" + "API" + @"\" + "InstaladorApiNovo.exe");
+                Process.Start(Directory.GetCurrentDirectory() + @"\API\InstaladorApiNovo.exe");
 
                 if (this.InvokeRequired)
                 {
@@ -482,7 +482,7 @@ namespace InstaladorBrabetraNovo
                     {
                       new ftpModel
                       {
-                          caminho = "SYS/" + "accessdatabaseengine" + _nome.Replace("_32", "").Replace("_64", "") + ".zip",
+                          caminho = "SYS/accessdatabaseengine" + _nome.Replace("_32", "").Replace("_64", "") + ".zip",
                           arquivo = "Access Database Engine " + _nome.Replace("_32", "").Replace("_64", "")
                       }
                     };
@@ -565,7 +565,7 @@ namespace InstaladorBrabetraNovo
                     if (ndpKey != null)
                     {
                         object releaseKey = ndpKey.GetValue("Release");
-                        if (releaseKey != null && releaseKey is int release)
+                        if (releaseKey is int release)
                         {
                             return release >= 461808;
                         }
@@ -630,7 +630,7 @@ namespace InstaladorBrabetraNovo
 
             if (!Directory.Exists(destino))
             {
-                util.fxLista($@"Criando diretório " + destino);
+                util.fxLista("Criando diretório " + destino);
                 Directory.CreateDirectory(destino);
             }
             // Cópia de arquivos
@@ -740,7 +740,7 @@ namespace InstaladorBrabetraNovo
                     }
                 }
                 fxLabel("Descompactando arquivos, aguarde...");
-                util.fxLista($"Descompactando c:\\temp\\BrabeTra\\brabetra.zip");
+                util.fxLista("Descompactando c:\\temp\\BrabeTra\\brabetra.zip");
                 if (!ZIP.fxExtrair(@"c:\temp\BrabeTra\brabetra.zip", @"c:\temp\BrabeTra")) return;
                 versaoNova = true;
             }
@@ -764,8 +764,8 @@ namespace InstaladorBrabetraNovo
             File.SetAttributes(destino + @"\" + empresa + @"\ANO\db.accdb", FileAttributes.Normal);
             fxLabel("Configurando locais confiáveis Office...");
             util.fxLista("Configurando locais confiáveis Office");
-            util.fxFluxoPermissoesOffice(destino + "");
-            util.fxFluxoPermissoesOffice(destino + @"\" + empresa + "");
+            util.fxFluxoPermissoesOffice(destino);
+            util.fxFluxoPermissoesOffice(destino + @"\" + empresa);
             fxDLLS();
             Process.Start(destino + "\\" + empresa + "\\brabetra.accde");
 

@@ -16,11 +16,11 @@ namespace InstaladorBrabetraNovo
         /// <summary>
         /// Returns a one-item list holding the BrabeTraAPI.dll path under the given folder.
         /// </summary>
-        public static List<String> fxSystem32(String path)
+        public static List<String> fxListaDLL(String path)
         {
-            List<String> e = new List<String>();
-            e.Add(path + "\\BrabeTraAPI.dll");
-            return e;
+            List<String> lista = new List<String>();
+            lista.Add(path + "\\BrabeTraAPI.dll");
+            return lista;
         }
 
         /// <summary>

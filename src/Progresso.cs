@@ -585,7 +585,7 @@ namespace InstaladorBrabetraNovo
             fxLabel("Registrando DLLs...");
             util.fxLista("Registrando DLLs");
             List<ftpModel> itens = new List<ftpModel>();
-            foreach (string item in DLL.fxSystem32(_destino.Items[0] + @"\BrabeTraERP\Config\DLL"))
+            foreach (string item in DLL.fxListaDLL(_destino.Items[0] + @"\BrabeTraERP\Config\DLL"))
             {
                 if (!File.Exists(item))
                 {
@@ -807,7 +807,7 @@ namespace InstaladorBrabetraNovo
         }
         public void fxRegistraDLL(string path)
         {
-            foreach (string item in DLL.fxSystem32(path))
+            foreach (string item in DLL.fxListaDLL(path))
             {
                 if (_registrouDLL.Contains(Path.GetFileName(item)))
                 {

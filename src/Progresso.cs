@@ -106,13 +106,16 @@ namespace InstaladorBrabetraNovo
                                 {
                                     util.fxLista("Atualizando BrabeTraAPI.dll");
                                     // atualiza a dll e registra caso estiver fechada
-                                    if (File.Exists(@"c:\temp\BrabeTra\BrabeTraAPI.dll") && File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll"))
+                                    if (File.Exists(@"c:\temp\BrabeTra\BrabeTraAPI.dll"))
                                     {
-                                        File.Delete(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll");
-                                    }
-                                    if (File.Exists(@"c:\temp\BrabeTra\BrabeTraAPI.dll") && File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb"))
-                                    {
-                                        File.Delete(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb");
+                                        if (File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll"))
+                                        {
+                                            File.Delete(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll");
+                                        }
+                                        if (File.Exists(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb"))
+                                        {
+                                            File.Delete(ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.tlb");
+                                        }
                                     }
                                     util.fxLista($"Copiando c:\\temp\\BrabeTra\\BrabeTraAPI.dll para {ateBrabeTraERP}\\Config\\DLL\\BrabeTraAPI.dll");
                                     util.fxCopiaArquivos(@"c:\temp\BrabeTra\BrabeTraAPI.dll", ateBrabeTraERP + @"\Config\DLL\BrabeTraAPI.dll");
